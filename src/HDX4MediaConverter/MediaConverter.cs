@@ -265,6 +265,15 @@ namespace HDX4MediaConverter
             InitializeHDX4MediaConverter();
         }
 
+        private void InitializeHDX4MediaConverter()
+        {
+            oHDX4MediaConverter = new CHDX4MediaConverterImpl();
+            oHDX4MediaConverter.OnEncStart += OnHDX4MediaConverterStart;
+            oHDX4MediaConverter.OnEncProgress += OnHDX4MediaConverterProgress;
+            oHDX4MediaConverter.OnEncStop += OnHDX4MediaConverterStop;
+            oHDX4MediaConverter.OnEncError += OnHDX4MediaConverterError;
+        }
+
 
         // Windows XP might not load ocx correctly
         public void AddVideoFile(string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop

@@ -1,3 +1,4 @@
+using HDX4MediaConverter;
 using HDX4MediaConverter2;
 using System;
 using System.Collections.Generic;
@@ -43,6 +44,15 @@ namespace Ralbevel.Util
         public MediaConverter()
         {
             InitializeBatchEncoder();
+        }
+
+        private void InitializeBatchEncoder()
+        {
+            oBatchEncoder = new CHDX4MediaConverterImpl();
+            oBatchEncoder.OnEncStart += OnBatchEncoderStart;
+            oBatchEncoder.OnEncProgress += OnBatchEncoderProgress;
+            oBatchEncoder.OnEncStop += OnBatchEncoderStop;
+            oBatchEncoder.OnEncError += OnBatchEncoderError;
         }
         #endregion
 

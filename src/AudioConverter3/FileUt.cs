@@ -757,6 +757,7 @@ namespace AudioConverter3
                 {
                     i++;
 
+                    LoadFileEventArgs args = new LoadFileEventArgs();
                     FileData fd = new FileData() { File = file };
 
                     try
@@ -768,7 +769,7 @@ namespace AudioConverter3
                     catch (Exception ee)
                     {
 
-                        LoadFileEventArgs args = new LoadFileEventArgs();
+                        args = new LoadFileEventArgs();
                         args.File = fd;
                         args.Count = files.Count;
                         args.Current = i;
@@ -840,7 +841,7 @@ namespace AudioConverter3
                         }
                     }
 
-                    LoadFileEventArgs args = new LoadFileEventArgs();
+                    args = new LoadFileEventArgs();
                     args.Count = files.Count;
                     args.Current = i;
                     args.File = fd;

@@ -12,8 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Globalization;
 using AudioConverter3.ViewModel;
 using VideoFileListData;
-using HDX4MediaPlayer2Lib;
-using HDX4MediaConverter2Lib;
 using Ralbevel.Localization;
 
 namespace AudioConverter3

@@ -1,0 +1,52 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+
+namespace AudioConverter3.View.Main
+{
+    /// <summary>
+    /// The list, and the buttons that hand what the user picks to FileUt.
+    /// </summary>
+    public partial class Container : UserControl
+    {
+        public Container()
+        {
+            InitializeComponent();
+        }
+
+        private void AddAudioFiles_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog dialog = new OpenFileDialog() { Multiselect = true };
+            if (dialog.ShowDialog() == true)
+                FileUt.Instance.ParseAudioFiles(dialog.FileNames);
+        }
+
+        private void AddVideoFiles_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog dialog = new OpenFileDialog() { Multiselect = true };
+            if (dialog.ShowDialog() == true)
+                FileUt.Instance.ParseFiles(dialog.FileNames);
+        }
+
+        private void AddDVD_Click(object sender, RoutedEventArgs e)
+        {
+            FileUt.Instance.ParseDVD(PickFolder());
+        }
+
+        private void AddAudioCD_Click(object sender, RoutedEventArgs e)
+        {
+            FileUt.Instance.ParseAudioCD(PickFolder());
+        }
+
+        /// <summary>
+        /// Null when the user cancels; FileUt then does nothing.
+        /// </summary>
+        private static string PickFolder()
+        {
+            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
+            {
+                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.SelectedPath : null;
+            }
+        }
+    }
+}

@@ -56,14 +56,19 @@ namespace AudioConverter3.Tests
             return job.Elements("Stream").Select(s => (string)s.Attribute("Kind") + " " + (string)s.Attribute("Index")).ToArray();
         }
 
+        static EBEProcessingFilterType FilterType(XElement filter)
+        {
+            return (EBEProcessingFilterType)Enum.Parse(typeof(EBEProcessingFilterType), (string)filter.Attribute("Type"));
+        }
+
         internal static EBEProcessingFilterType[] Filters(XElement job)
         {
-            return job.Descendants("Filter").Select(f => (EBEProcessingFilterType)Enum.Parse(typeof(EBEProcessingFilterType), (string)f.Attribute("Type"))).ToArray();
+            return job.Descendants("Filter").Select(FilterType).ToArray();
         }
 
         internal static XElement Zone(XElement job, EBEProcessingFilterType type)
         {
-            return job.Descendants("Filter").Single(f => (EBEProcessingFilterType)Enum.Parse(typeof(EBEProcessingFilterType), (string)f.Attribute("Type")) == type).Element("Zone");
+            return job.Descendants("Filter").Single(f => FilterType(f) == type).Element("Zone");
         }
 
         static string Part(XElement job)

@@ -99,7 +99,7 @@ namespace HDX4MediaRevealLib
                 items.Add(NewItem(ifo, title, -1));
 
                 int chapter = 0;
-                foreach (string vob in Directory.GetFiles(videoTS, titleSet + "_*.VOB").Where(f => !f.EndsWith("_0.VOB")).OrderBy(f => f))
+                foreach (string vob in Directory.GetFiles(videoTS, titleSet + "*.VOB").Where(f => !f.EndsWith("_0.VOB")).OrderBy(f => f))
                 {
                     items.Add(NewItem(vob, title, chapter++));
                 }

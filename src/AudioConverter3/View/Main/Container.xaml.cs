@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
@@ -17,14 +18,14 @@ namespace AudioConverter3.View.Main
         private void AddAudioFiles_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog dialog = new OpenFileDialog() { Multiselect = true };
-            if (dialog.ShowDialog() == true)
+            if (ShowBlurred(() => dialog.ShowDialog() == true))
                 FileUt.Instance.ParseAudioFiles(dialog.FileNames);
         }
 
         private void AddVideoFiles_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog dialog = new OpenFileDialog() { Multiselect = true };
-            if (dialog.ShowDialog() == true)
+            if (ShowBlurred(() => dialog.ShowDialog() == true))
                 FileUt.Instance.ParseFiles(dialog.FileNames);
         }
 
@@ -41,12 +42,24 @@ namespace AudioConverter3.View.Main
         /// <summary>
         /// Null when the user cancels; FileUt then does nothing.
         /// </summary>
-        private static string PickFolder()
+        private string PickFolder()
         {
             using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.SelectedPath : null;
+                return ShowBlurred(() => dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) ? dialog.SelectedPath : null;
             }
+        }
+
+        /// <summary>
+        /// Shows a picker with the main window blurred until it closes.
+        /// </summary>
+        private bool ShowBlurred(Func<bool> show)
+        {
+            MainWindow window = (MainWindow)Window.GetWindow(this);
+            window.SetBlurEffect(true);
+            bool chosen = show();
+            window.SetBlurEffect(false);
+            return chosen;
         }
     }
 }

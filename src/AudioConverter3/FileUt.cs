@@ -108,8 +108,8 @@ namespace AudioConverter3
             Dispatcher disp = Dispatcher.CurrentDispatcher;
 
             var fi = new FileInfo(files[0] as string);
-            // The folder comes from the first file only, so every entry in files is looked up in
-            // that one folder's listing.
+            // The folder comes from the first file; an entry from another folder is looked up in
+            // its own folder's listing.
             var t = new Thread(() => LoadAudioFileInformations(disp, files, fi.Directory.FullName));
             t.CurrentCulture = TranslationManager.Instance.CurrentLanguage;
             t.CurrentUICulture = TranslationManager.Instance.CurrentLanguage;
@@ -233,6 +233,12 @@ namespace AudioConverter3
                         // looks for an embedded picture.
                         FileData fd = new FileData() { File = file, IsAudioCD = true };
 
+                        if (System.IO.Path.GetDirectoryName(file) != folder)
+                        {
+                            folder = System.IO.Path.GetDirectoryName(file);
+                            orgFiles = System.IO.Directory.Exists(folder) ? System.IO.Directory.GetFiles(folder) : new String[0];
+                        }
+
                         // realNumber is the position of this file in the folder listing, matched
                         // by exact string comparison. If the folder holds a.mp3, b.mp3 and c.mp3
                         // and file is c.mp3, the value is 2; if nothing matches it stays 0.
@@ -246,8 +252,8 @@ namespace AudioConverter3
                             }
                         }
 
-                        // Analysis errors are swallowed here; the fields below are read from
-                        // mediaReveal whether or not the call succeeded.
+                        // An analysis error is reported for this entry, which is then skipped;
+                        // the next entries are still read.
                         try
                         {
                             if (System.IO.Directory.Exists(folder))
@@ -257,9 +263,16 @@ namespace AudioConverter3
                             else
                                 throw new Exception();
                         }
-                        catch (Exception)
+                        catch (Exception ee)
                         {
+                            args.File = fd;
+                            args.Count = files.Count;
+                            args.Current = anzahl;
+                            args.Error = true;
+                            args.Exeption = ee;
 
+                            dispatcher.Invoke(new Action(() => OnProgressLoadFile(this, args)));
+                            continue;
                         }
 
                         fd.Title = mediaReveal.sMetaTitle;

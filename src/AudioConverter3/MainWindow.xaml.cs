@@ -146,16 +146,18 @@ namespace AudioConverter3
             {
                 //Remember the last position and size changed by corner resize
                 Properties.Settings.Default.Location = RestoreBounds;
-                // If Top or ActualHeight differ from RestoreBounds, they replace its top and
-                // height while X and Width are kept. For example, bounds (10, 100, 800, 600) with
-                // a current top of 80 and height of 640 are saved as (10, 80, 800, 640).
+                // In the normal state, if Top or ActualHeight differ from RestoreBounds, they
+                // replace its top and height while X and Width are kept. For example, bounds
+                // (10, 100, 800, 600) with a current top of 80 and height of 640 are saved as
+                // (10, 80, 800, 640). A maximized window keeps its RestoreBounds.
                 double top = this.Top;
                 double height = this.ActualHeight;
 
                 //top resize
                 if ((top != Properties.Settings.Default.Location.Top
                             || height != Properties.Settings.Default.Location.Height)
-                                && !Properties.Settings.Default.Location.IsEmpty)
+                                && !Properties.Settings.Default.Location.IsEmpty
+                                && WindowState == WindowState.Normal)
                 {
 
                     //top or height has been changed
@@ -168,9 +170,9 @@ namespace AudioConverter3
 
                 Properties.Settings.Default.WindowState = WindowState;
                 Properties.Settings.Default.Language = TranslationManager.Instance.CurrentLanguage.Name;
-                // CurrentProfile is dereferenced here, so it must not be null when the window
-                // closes.
-                Properties.Settings.Default.Profile = ProfileManager.Instance.CurrentProfile.Name;
+                // Without a current profile (an empty profile folder) the saved one is kept.
+                if (ProfileManager.Instance.CurrentProfile != null)
+                    Properties.Settings.Default.Profile = ProfileManager.Instance.CurrentProfile.Name;
                 Properties.Settings.Default.Save();
             }
 

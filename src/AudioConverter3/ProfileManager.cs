@@ -39,15 +39,11 @@ namespace AudioConverter3
                 // field has already been set to null.
                 _currentProfile.Load();
 
-                // With no subscribers the event is null and invoking it throws. The empty catch
-                // absorbs that, along with any listener exception.
-                try
+                // Raised only when there are subscribers; a listener's exception reaches the
+                // caller.
+                if (Instance.OnProfileChanged != null)
                 {
                     Instance.OnProfileChanged(this, EventArgs.Empty);
-                }
-                catch (Exception)
-                {
-                    
                 }
             }
         }

@@ -191,6 +191,11 @@ namespace HDX4MediaConverter
         CHDX4MediaConverterImpl oHDX4MediaConverter;
 
         /// <summary>
+        /// The targets of the jobs queued since the last Run, which are not on disk yet.
+        /// </summary>
+        HashSet<string> oQueuedTargets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
         /// Public state read by callers. Run clears both flags, Abort sets bAbortConvert, and every
         /// error sets bErrorConvert.
         /// </summary>
@@ -216,7 +221,7 @@ namespace HDX4MediaConverter
             MediaConverterStartEventArgs TheArgs = new MediaConverterStartEventArgs();
 
             if (OnMediaConverterStart != null)
-                OnMediaConverterStart(this, null);
+                OnMediaConverterStart(this, TheArgs);
         }
 
         /// <summary>
@@ -280,20 +285,20 @@ namespace HDX4MediaConverter
             , bool bEnhance, int iEnhanceLevel, bool bAutoColor, int iAngle, int iStabilizeLevel, int iStabPass, string sStabID
             , bool b2Dto3D, int i3DMode, bool b3DFlip, int i3DBrightness, int i3DDepth, int i3DFrames, bool b3DNoFlow)
         {
-            // The name gets a suffix until no file with it exists: "clip.mp4", then "clip 1.mp4",
-            // then "clip 2.mp4". The check only sees files already on disk, so two jobs queued
-            // under the same name before either runs get the same target.
+            // The name gets a suffix until neither a file nor a job queued before has it:
+            // "clip.mp4", then "clip 1.mp4", then "clip 2.mp4".
             string s1 = Path.Combine(outputpath, filename + "." + fileextension);
             FileInfo fi1 = new FileInfo(s1);
 
             int iNumber = 0;
-            while (fi1.Exists == true)
+            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
             {
                 iNumber++;
                 s1 = Path.Combine(outputpath, filename + " " + iNumber.ToString() + "." + fileextension);
                 fi1 = new FileInfo(s1);
 
             }
+            oQueuedTargets.Add(s1);
 
             double start = 0;
             double stop = -1;
@@ -323,15 +328,14 @@ namespace HDX4MediaConverter
 
                 try
                 {
-                    // Exceptions from AddJob are swallowed, so the job is silently not queued.
-                    // Exceptions from AddJobXML in the filter branches are not caught and reach
-                    // the caller.
+                    // Exceptions from AddJob are reported as an error with code 0. Exceptions
+                    // from AddJobXML in the filter branches are not caught and reach the caller.
                     oHDX4MediaConverter.AddJob(TheJob);
 
                 }
                 catch (Exception ex)
                 {
-
+                    OnHDX4MediaConverterError(0, ex.Message);
                 }
             }
             else
@@ -672,13 +676,14 @@ namespace HDX4MediaConverter
             FileInfo fi1 = new FileInfo(s1);
 
             int iNumber = 0;
-            while (fi1.Exists == true)
+            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
             {
                 iNumber++;
                 s1 = Path.Combine(outputpath, filename + " " + iNumber.ToString() + "." + fileextension);
                 fi1 = new FileInfo(s1);
 
             }
+            oQueuedTargets.Add(s1);
 
 
             double dstart = start;
@@ -718,7 +723,7 @@ namespace HDX4MediaConverter
                 }
                 catch (Exception ex)
                 {
-
+                    OnHDX4MediaConverterError(0, ex.Message);
                 }
             }
             else
@@ -1038,12 +1043,13 @@ namespace HDX4MediaConverter
             FileInfo fi1 = new FileInfo(s1);
 
             int iNumber = 0;
-            while (fi1.Exists == true)
+            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
             {
                 iNumber++;
                 s1 = Path.Combine(outputpath, filename + " " + iNumber + "." + fileextension);
                 fi1 = new FileInfo(s1);
             }
+            oQueuedTargets.Add(s1);
 
             double start = 0;
             double stop = -1;
@@ -1115,6 +1121,7 @@ namespace HDX4MediaConverter
             }
             catch (Exception ex)
             {
+                OnHDX4MediaConverterError(0, ex.Message);
             }
         }
 
@@ -1128,12 +1135,13 @@ namespace HDX4MediaConverter
             FileInfo fi1 = new FileInfo(s1);
 
             int iNumber = 0;
-            while (fi1.Exists == true)
+            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
             {
                 iNumber++;
                 s1 = Path.Combine(outputpath, filename + " " + iNumber + "." + fileextension);
                 fi1 = new FileInfo(s1);
             }
+            oQueuedTargets.Add(s1);
 
 
             CHDX4MediaConverterJobImpl TheJob = new CHDX4MediaConverterJobImpl();
@@ -1175,7 +1183,7 @@ namespace HDX4MediaConverter
             }
             catch (Exception ex)
             {
-
+                OnHDX4MediaConverterError(0, ex.Message);
             }
         }
 
@@ -1185,6 +1193,7 @@ namespace HDX4MediaConverter
             // raised during it.
             bAbortConvert = false;
             bErrorConvert = false;
+            oQueuedTargets.Clear();
 
             try
             {

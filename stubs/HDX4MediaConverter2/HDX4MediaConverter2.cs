@@ -1,7 +1,7 @@
 // Stand-in for the batch encoder HDX4MediaConverter2, the maker's engine, which is not to be had.
 // It converts nothing: it records each job (profile, source, target, part, streams and the
-// processor's filters with their settings) as XML, and EncRun writes that description into the
-// job's target file.
+// processor's filters with their settings) as XML, rejects a job without a profile, and EncRun
+// writes that description into the job's target file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -369,12 +369,18 @@ namespace HDX4MediaConverter2
 
         public void AddJob(CHDX4MediaConverterJobImpl job)
         {
-            m_Jobs.Add(new XElement(job.xJob));
+            AddJobXML(job.xJob.ToString());
         }
 
+        /// <summary>
+        /// A job without a profile is rejected.
+        /// </summary>
         public void AddJobXML(string strJob)
         {
-            m_Jobs.Add(XElement.Parse(strJob));
+            XElement xJob = XElement.Parse(strJob);
+            if (String.IsNullOrEmpty((string)xJob.Element("Profile")))
+                throw new ArgumentException("The job has no profile.");
+            m_Jobs.Add(xJob);
         }
 
         /// <summary>

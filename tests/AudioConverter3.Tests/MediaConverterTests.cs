@@ -186,10 +186,13 @@ namespace AudioConverter3.Tests
             File.WriteAllText(Path.Combine(sFolder, "song.mp3"), "old");
             File.WriteAllText(Path.Combine(sFolder, "song 1.mp3"), "old");
             AddAudioFile(sSource, "song", "mp3", 0, 0);
+            // A job queued before: its target is taken too.
+            AddAudioFile(sSource, "song", "mp3", 0, 0);
             mc.Run();
 
             Assert.Equal("old", File.ReadAllText(Path.Combine(sFolder, "song.mp3")));
             Assert.Equal(sSource, (string)Target("song 2.mp3").Attribute("Source"));
+            Assert.Equal(sSource, (string)Target("song 3.mp3").Attribute("Source"));
         }
 
         [Fact]

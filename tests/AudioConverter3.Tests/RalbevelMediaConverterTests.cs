@@ -45,5 +45,25 @@ namespace AudioConverter3.Tests
             Assert.Equal(new[] { "progress clip.mp4", "error " + CHDX4MediaConverterImpl.E_FILE_NOT_FOUND, "stop 0" }, events);
             Assert.True(mc.bErrorConvert);
         }
+
+        [Fact]
+        public void JobsTheEncoderRejects_AreReportedAsErrors()
+        {
+            string sSource = Path.Combine(sFolder, "in.mp4");
+            File.WriteAllText(sSource, "");
+            List<string> errors = new List<string>();
+            RalbevelMediaConverter mc = new RalbevelMediaConverter();
+            mc.OnMediaConverterError += (s, e) => errors.Add(e.m_hrCode + " " + e.m_Description);
+
+            // No profile: the encoder refuses each plain job.
+            mc.AddVideoFile(sSource, "clip", sFolder, "mp4", "", 0, 0, false, 0, false, 0, false, 0, false, 0, 0, 0, false);
+            mc.AddVideoDVD(sFolder, 1, sFolder, 0, -1, 0, -1, "title", "mp4", "", 0, 0, false, 0, false, 0, false, 0, false, 0, 0, 0, false);
+            mc.AddAudioFile(sSource, "song", sFolder, "mp3", "", "title", "artist", "album", "comment", 0, 0);
+            mc.AddAudioDVD(sFolder, 1, sFolder, 0, -1, 0, -1, "track", "mp3", "", 0, 0);
+
+            Assert.Equal(4, errors.Count);
+            Assert.All(errors, e => Assert.Equal("0 The job has no profile.", e));
+            Assert.True(mc.bErrorConvert);
+        }
     }
 }

@@ -19,6 +19,11 @@ namespace Ralbevel.Util
         /// </summary>
         private CHDX4MediaConverterImpl oBatchEncoder = null;
 
+        /// <summary>
+        /// The targets of the jobs queued since the last Run, which are not on disk yet.
+        /// </summary>
+        private HashSet<string> oQueuedTargets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
         #endregion
 
         #region class path
@@ -64,18 +69,18 @@ namespace Ralbevel.Util
             // target
             string outputfile = System.IO.Path.Combine(outputpath, filename + "." + fileextension);
             // The output name is chosen uniquely at queue time: "name.ext", then "name 1.ext",
-            // "name 2.ext" and so on until no file exists. Two jobs queued with the same name
-            // before either runs get the same path, because nothing is on disk yet.
+            // "name 2.ext" and so on until neither a file nor a job queued before has it.
             FileInfo f = new FileInfo(outputfile);
 
             int i = 0;
-            // The loop ends at the first free number. It stops only when a missing file is found.
-            while (f.Exists == true)
+            // The loop ends at the first free number.
+            while (f.Exists == true || oQueuedTargets.Contains(outputfile))
             {
                 i++;
                 outputfile = System.IO.Path.Combine(outputpath, filename + " " + i + "." + fileextension);
                 f = new FileInfo(outputfile);
             }
+            oQueuedTargets.Add(outputfile);
 
             // source
             double start = 0.0;
@@ -118,6 +123,7 @@ namespace Ralbevel.Util
                 }
                 catch (System.Exception e)
                 {
+                    OnBatchEncoderError(0, e.Message);
                 }
             }
             else
@@ -311,12 +317,13 @@ namespace Ralbevel.Util
             FileInfo f = new FileInfo(outputfile);
 
             int i = 0;
-            while (f.Exists == true)
+            while (f.Exists == true || oQueuedTargets.Contains(outputfile))
             {
                 i++;
                 outputfile = System.IO.Path.Combine(outputpath, filename + " " + i + "." + fileextension);
                 f = new FileInfo(outputfile);
             }
+            oQueuedTargets.Add(outputfile);
 
             // source
             double istart = start;
@@ -360,6 +367,7 @@ namespace Ralbevel.Util
                 }
                 catch (System.Exception e)
                 {
+                    OnBatchEncoderError(0, e.Message);
                 }
             }
             else
@@ -537,12 +545,13 @@ namespace Ralbevel.Util
             FileInfo f = new FileInfo(outputfile);
 
             int i = 0;
-            while (f.Exists == true)
+            while (f.Exists == true || oQueuedTargets.Contains(outputfile))
             {
                 i++;
                 outputfile = System.IO.Path.Combine(outputpath, filename + " " + i + "." + fileextension);
                 f = new FileInfo(outputfile);
             }
+            oQueuedTargets.Add(outputfile);
 
             // create new file job from scratch
             CHDX4MediaConverterJobImpl job = new CHDX4MediaConverterJobImpl();
@@ -608,6 +617,7 @@ namespace Ralbevel.Util
             }
             catch (System.Exception e)
             {
+                OnBatchEncoderError(0, e.Message);
             }
         }
 
@@ -619,12 +629,13 @@ namespace Ralbevel.Util
             FileInfo f = new FileInfo(outputfile);
 
             int i = 0;
-            while (f.Exists == true)
+            while (f.Exists == true || oQueuedTargets.Contains(outputfile))
             {
                 i++;
                 outputfile = System.IO.Path.Combine(outputpath, filename + " " + i + "." + fileextension);
                 f = new FileInfo(outputfile);
             }
+            oQueuedTargets.Add(outputfile);
 
             // create new DVD job from scratch
             CHDX4MediaConverterJobImpl job = new CHDX4MediaConverterJobImpl();
@@ -665,6 +676,7 @@ namespace Ralbevel.Util
             }
             catch (System.Exception e)
             {
+                OnBatchEncoderError(0, e.Message);
             }
         }
 
@@ -676,6 +688,7 @@ namespace Ralbevel.Util
         {
             bAbortConvert = false;
             bErrorConvert = false;
+            oQueuedTargets.Clear();
 
             try
             {
@@ -782,15 +795,12 @@ namespace Ralbevel.Util
         #endregion
 
         #region events and methods
-        /// <summary>
-        /// Handlers of this event receive null as their event args.
-        /// </summary>
         private void OnBatchEncoderStart()
         {
             MediaConverterStartEventArgs E = new MediaConverterStartEventArgs();
             if (OnMediaConverterStart != null)
             {
-                OnMediaConverterStart(this, null);
+                OnMediaConverterStart(this, E);
             }
         }
 

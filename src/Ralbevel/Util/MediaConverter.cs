@@ -26,7 +26,7 @@ namespace Ralbevel.Util
 
         #endregion
 
-        #region class path
+        #region conversion state
         /// <summary>
         /// Set by Abort and cleared by Run. It lets stop handlers tell a user abort from a normal
         /// end.
@@ -37,14 +37,14 @@ namespace Ralbevel.Util
         /// </summary>
         public bool bErrorConvert;
         #endregion
-        #region arms
+        #region current job
 
         public string sCurrentInputFile;
         public int iCurrentConvertIndex;
         #endregion
         #region public members
 
-        #region overloaded
+        #region constructor
 
         public MediaConverter()
         {
@@ -144,72 +144,72 @@ namespace Ralbevel.Util
                     // API rather than the simple job. The enhancer goes in first with neutral
                     // settings, and the 3D filter follows it.
                     HDX4MediaConverter2.HDX4MediaConverterProcessorManager mpmgr = new HDX4MediaConverter2.HDX4MediaConverterProcessorManager();
-                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob IHDX4MediaConverterProcessori;
-                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out IHDX4MediaConverterProcessori);
+                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob processor;
+                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out processor);
 
                     // setting the enhancer parameters as they were not passable directly to the 3D-filter!!!
                     HDX4MediaConverter2.IHDX4MediaConverterFilter filter;
                     mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_ENHANCER, out filter);
 
-                    String fld, fld2;
-                    HDX4MediaConverter2.EBEProcessingFilterType tp;
+                    String displayName, description;
+                    HDX4MediaConverter2.EBEProcessingFilterType filterType;
                     // The description and ID outputs below are read but never used. The calls are
                     // kept as part of the same setup sequence on each filter.
-                    filter.GetDescription(out fld, out fld2, out tp);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones;
-                    filter.GetSettingsZones(out var_zones);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone;
+                    filter.GetDescription(out displayName, out description, out filterType);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones;
+                    filter.GetSettingsZones(out zones);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone;
                     // A single zone starting at 0,0 is added, so the settings apply to the whole
                     // selected part.
-                    var_zones.AddZone(0, 0, out var_zone);
-                    HDX4MediaConverter2.EBEProcessingFilterType tp2;
-                    var_zone.GetID(out tp2);
-                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings my_var_zone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)var_zone;
+                    zones.AddZone(0, 0, out zone);
+                    HDX4MediaConverter2.EBEProcessingFilterType zoneID;
+                    zone.GetID(out zoneID);
+                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings enhancerSettings = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)zone;
                     // The enhancer is neutralised here, with no auto colour and strength 0, so
                     // only the 3D filter changes the picture. bEnhance, iEnhanceLevel and
                     // bAutoColor have no effect on this path.
-                    my_var_zone.SetAutoColorBalance(false);
-                    my_var_zone.SetEnhancementStrength(0);
+                    enhancerSettings.SetAutoColorBalance(false);
+                    enhancerSettings.SetEnhancementStrength(0);
 
                     // Filters run in the order they are added. The enhancer must be attached
                     // before the 3D filter to keep the same chain as the enhancer-only path.
-                    IHDX4MediaConverterProcessori.AddFilter(filter);
+                    processor.AddFilter(filter);
 
                     HDX4MediaConverter2.IHDX4MediaConverterFilter filter1;
                     mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_3DFILTER, out filter1);
 
-                    String fld3, fld4;
-                    HDX4MediaConverter2.EBEProcessingFilterType tp3;
-                    filter1.GetDescription(out fld3, out fld4, out tp3);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones1;
-                    filter1.GetSettingsZones(out var_zones1);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone1;
-                    var_zones1.AddZone(0, 0, out var_zone1);
-                    HDX4MediaConverter2.EBEProcessingFilterType tp4;
-                    var_zone1.GetID(out tp4);
-                    HDX4MediaConverter2.IHDX4MCFVideo3DSettings my_var_zone1 = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)var_zone1;
-                    my_var_zone1.Set3DMode((HDX4MediaConverter2.EBEPF3DMode)i3DMode);
-                    my_var_zone1.SetFlip(b3DFlip);
-                    my_var_zone1.SetBrightness(i3DBrightness);
-                    my_var_zone1.SetDepthEffect(i3DDepth);
-                    my_var_zone1.SetFrameOffset(i3DFrames);
+                    String displayName1, description1;
+                    HDX4MediaConverter2.EBEProcessingFilterType filterType1;
+                    filter1.GetDescription(out displayName1, out description1, out filterType1);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones1;
+                    filter1.GetSettingsZones(out zones1);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone1;
+                    zones1.AddZone(0, 0, out zone1);
+                    HDX4MediaConverter2.EBEProcessingFilterType zoneID1;
+                    zone1.GetID(out zoneID1);
+                    HDX4MediaConverter2.IHDX4MCFVideo3DSettings video3DSettings = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)zone1;
+                    video3DSettings.Set3DMode((HDX4MediaConverter2.EBEPF3DMode)i3DMode);
+                    video3DSettings.SetFlip(b3DFlip);
+                    video3DSettings.SetBrightness(i3DBrightness);
+                    video3DSettings.SetDepthEffect(i3DDepth);
+                    video3DSettings.SetFrameOffset(i3DFrames);
                     // The feature count starts at 64, and any of the three checks below sets it to
                     // 0. They only ever lower it, so their order does not matter.
-                    my_var_zone1.SetFeatureCount(64);
-                    if (b3DNoFlow) my_var_zone1.SetFeatureCount(0);
+                    video3DSettings.SetFeatureCount(64);
+                    if (b3DNoFlow) video3DSettings.SetFeatureCount(0);
                     // Frame offsets above 1 turn the flow features off, so for example an offset
                     // of 2 leaves a feature count of 0 whatever b3DNoFlow says.
-                    if (i3DFrames > 1) my_var_zone1.SetFeatureCount(0);                // higher frame offsets are calculated from backprojection
+                    if (i3DFrames > 1) video3DSettings.SetFeatureCount(0);                // higher frame offsets are calculated from backprojection
                     // Depth values outside -10..10 also force a feature count of 0. For example, a
                     // depth of 12 or -11 gives 0, while 10 keeps 64 unless another rule above
                     // cleared it.
-                    if ((i3DDepth < -10) || (i3DDepth > 10)) my_var_zone1.SetFeatureCount(0); // depth effect values > 10 are calculated from backprojection
+                    if ((i3DDepth < -10) || (i3DDepth > 10)) video3DSettings.SetFeatureCount(0); // depth effect values > 10 are calculated from backprojection
 
-                    IHDX4MediaConverterProcessori.AddFilter(filter1);
+                    processor.AddFilter(filter1);
 
                     // Only the video stream carries the processor chain. The audio stream gets a
                     // null processor and passes through the basic mode.
-                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, IHDX4MediaConverterProcessori);
+                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, processor);
                     job.AddAudioStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, null);
                     string s;
                     // A Job2 job is serialised to an XML string and queued with AddJobXML. Unlike
@@ -237,29 +237,29 @@ namespace Ralbevel.Util
 
                     // processor chain
                     HDX4MediaConverter2.HDX4MediaConverterProcessorManager mpmgr = new HDX4MediaConverter2.HDX4MediaConverterProcessorManager();
-                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob IHDX4MediaConverterProcessori;
-                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out IHDX4MediaConverterProcessori);
+                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob processor;
+                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out processor);
 
                     // setting the enhancer parameters
                     HDX4MediaConverter2.IHDX4MediaConverterFilter filter;
                     mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_ENHANCER, out filter);
 
-                    String fld, fld2;
-                    HDX4MediaConverter2.EBEProcessingFilterType tp;
-                    filter.GetDescription(out fld, out fld2, out tp);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones;
-                    filter.GetSettingsZones(out var_zones);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone;
-                    var_zones.AddZone(0, 0, out var_zone);
-                    HDX4MediaConverter2.EBEProcessingFilterType tp2;
-                    var_zone.GetID(out tp2);
-                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings my_var_zone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)var_zone;
-                    my_var_zone.SetAutoColorBalance(bAutoColor);
+                    String displayName, description;
+                    HDX4MediaConverter2.EBEProcessingFilterType filterType;
+                    filter.GetDescription(out displayName, out description, out filterType);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones;
+                    filter.GetSettingsZones(out zones);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone;
+                    zones.AddZone(0, 0, out zone);
+                    HDX4MediaConverter2.EBEProcessingFilterType zoneID;
+                    zone.GetID(out zoneID);
+                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings enhancerSettings = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)zone;
+                    enhancerSettings.SetAutoColorBalance(bAutoColor);
                     // The enhance level is cast to uint. A negative level wraps to a very large
                     // value instead of being rejected.
-                    my_var_zone.SetEnhancementStrength((uint)iEnhanceLevel);
+                    enhancerSettings.SetEnhancementStrength((uint)iEnhanceLevel);
 
-                    IHDX4MediaConverterProcessori.AddFilter(filter);
+                    processor.AddFilter(filter);
 
                     // setting the rotation parameters
                     if (iAngle != 0)
@@ -267,39 +267,39 @@ namespace Ralbevel.Util
                         HDX4MediaConverter2.IHDX4MediaConverterFilter filter1;
                         mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_VIDEOROTATOR, out filter1);
 
-                        String fld3, fld4;
-                        HDX4MediaConverter2.EBEProcessingFilterType tp3;
-                        filter1.GetDescription(out fld3, out fld4, out tp3);
-                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones1;
-                        filter1.GetSettingsZones(out var_zones1);
-                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone1;
-                        var_zones1.AddZone(0, 0, out var_zone1);
-                        HDX4MediaConverter2.EBEProcessingFilterType tp4;
-                        var_zone1.GetID(out tp4);
-                        HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings my_var_zone1 = (HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings)var_zone1;
+                        String displayName1, description1;
+                        HDX4MediaConverter2.EBEProcessingFilterType filterType1;
+                        filter1.GetDescription(out displayName1, out description1, out filterType1);
+                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones1;
+                        filter1.GetSettingsZones(out zones1);
+                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone1;
+                        zones1.AddZone(0, 0, out zone1);
+                        HDX4MediaConverter2.EBEProcessingFilterType zoneID1;
+                        zone1.GetID(out zoneID1);
+                        HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings rotatorSettings = (HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings)zone1;
                         // Both signs of each right angle map to one mode: 90 and -270 give
                         // Rotate90, -90 and 270 give Rotate270, and ±180 give Rotate180. Any other
                         // nonzero angle still adds the rotator filter but never calls
                         // SetRotationMode on it.
                         if ((iAngle == 90) || (iAngle == -270))
                         {
-                            my_var_zone1.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate90, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
+                            rotatorSettings.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate90, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
                         }
                         if ((iAngle == -90) || (iAngle == 270))
                         {
-                            my_var_zone1.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate270, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
+                            rotatorSettings.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate270, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
                         }
                         if ((iAngle == -180) || (iAngle == 180))
                         {
-                            my_var_zone1.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate180, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
+                            rotatorSettings.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate180, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
                         }
 
                         // The rotator is added after the enhancer, so rotation applies to the
                         // enhanced frames.
-                        IHDX4MediaConverterProcessori.AddFilter(filter1);
+                        processor.AddFilter(filter1);
                     }
 
-                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, IHDX4MediaConverterProcessori);
+                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, processor);
                     job.AddAudioStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, null);
                     string s;
                     job.Get(out s);
@@ -384,57 +384,57 @@ namespace Ralbevel.Util
                     job.SelectPart(istart, istop);
 
                     HDX4MediaConverter2.HDX4MediaConverterProcessorManager mpmgr = new HDX4MediaConverter2.HDX4MediaConverterProcessorManager();
-                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob IHDX4MediaConverterProcessori;
-                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out IHDX4MediaConverterProcessori);
+                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob processor;
+                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out processor);
 
                     // setting the enhancer parameters as they were not passable directly to the 3D-filter!!!
                     HDX4MediaConverter2.IHDX4MediaConverterFilter filter;
                     mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_ENHANCER, out filter);
 
-                    String fld, fld2;
-                    HDX4MediaConverter2.EBEProcessingFilterType tp;
-                    filter.GetDescription(out fld, out fld2, out tp);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones;
-                    filter.GetSettingsZones(out var_zones);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone;
-                    var_zones.AddZone(0, 0, out var_zone);
-                    HDX4MediaConverter2.EBEProcessingFilterType tp2;
-                    var_zone.GetID(out tp2);
-                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings my_var_zone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)var_zone;
-                    my_var_zone.SetAutoColorBalance(false);
-                    my_var_zone.SetEnhancementStrength(0);
+                    String displayName, description;
+                    HDX4MediaConverter2.EBEProcessingFilterType filterType;
+                    filter.GetDescription(out displayName, out description, out filterType);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones;
+                    filter.GetSettingsZones(out zones);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone;
+                    zones.AddZone(0, 0, out zone);
+                    HDX4MediaConverter2.EBEProcessingFilterType zoneID;
+                    zone.GetID(out zoneID);
+                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings enhancerSettings = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)zone;
+                    enhancerSettings.SetAutoColorBalance(false);
+                    enhancerSettings.SetEnhancementStrength(0);
 
-                    IHDX4MediaConverterProcessori.AddFilter(filter);
+                    processor.AddFilter(filter);
 
                     HDX4MediaConverter2.IHDX4MediaConverterFilter filter1;
                     mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_3DFILTER, out filter1);
 
-                    String fld3, fld4;
-                    HDX4MediaConverter2.EBEProcessingFilterType tp3;
-                    filter1.GetDescription(out fld3, out fld4, out tp3);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones1;
-                    filter1.GetSettingsZones(out var_zones1);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone1;
-                    var_zones1.AddZone(0, 0, out var_zone1);
-                    HDX4MediaConverter2.EBEProcessingFilterType tp4;
-                    var_zone1.GetID(out tp4);
-                    HDX4MediaConverter2.IHDX4MCFVideo3DSettings my_var_zone1 = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)var_zone1;
-                    my_var_zone1.Set3DMode((HDX4MediaConverter2.EBEPF3DMode)i3DMode);
-                    my_var_zone1.SetFlip(b3DFlip);
-                    my_var_zone1.SetBrightness(i3DBrightness);
-                    my_var_zone1.SetDepthEffect(i3DDepth);
-                    my_var_zone1.SetFrameOffset(i3DFrames);
-                    my_var_zone1.SetFeatureCount(64);
-                    if (b3DNoFlow) my_var_zone1.SetFeatureCount(0);
-                    if (i3DFrames > 1) my_var_zone1.SetFeatureCount(0);                // higher frame offsets are calculated from backprojection
-                    if ((i3DDepth < -10) || (i3DDepth > 10)) my_var_zone1.SetFeatureCount(0); // depth effect values > 10 are calculated from backprojection
+                    String displayName1, description1;
+                    HDX4MediaConverter2.EBEProcessingFilterType filterType1;
+                    filter1.GetDescription(out displayName1, out description1, out filterType1);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones1;
+                    filter1.GetSettingsZones(out zones1);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone1;
+                    zones1.AddZone(0, 0, out zone1);
+                    HDX4MediaConverter2.EBEProcessingFilterType zoneID1;
+                    zone1.GetID(out zoneID1);
+                    HDX4MediaConverter2.IHDX4MCFVideo3DSettings video3DSettings = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)zone1;
+                    video3DSettings.Set3DMode((HDX4MediaConverter2.EBEPF3DMode)i3DMode);
+                    video3DSettings.SetFlip(b3DFlip);
+                    video3DSettings.SetBrightness(i3DBrightness);
+                    video3DSettings.SetDepthEffect(i3DDepth);
+                    video3DSettings.SetFrameOffset(i3DFrames);
+                    video3DSettings.SetFeatureCount(64);
+                    if (b3DNoFlow) video3DSettings.SetFeatureCount(0);
+                    if (i3DFrames > 1) video3DSettings.SetFeatureCount(0);                // higher frame offsets are calculated from backprojection
+                    if ((i3DDepth < -10) || (i3DDepth > 10)) video3DSettings.SetFeatureCount(0); // depth effect values > 10 are calculated from backprojection
 
-                    IHDX4MediaConverterProcessori.AddFilter(filter1);
+                    processor.AddFilter(filter1);
 
                     // On the Job2 paths the audio and subpicture numbers are cast to uint and
                     // passed as stream IDs, while the simple path passes them as indexes. A
                     // negative number skips that stream on every path.
-                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, IHDX4MediaConverterProcessori);
+                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, processor);
 
                     // add audio stream
                     if (langIndex >= 0) job.AddAudioStream((uint)langIndex, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_ID, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, null);
@@ -467,27 +467,27 @@ namespace Ralbevel.Util
 
                     // processor chain
                     HDX4MediaConverter2.HDX4MediaConverterProcessorManager mpmgr = new HDX4MediaConverter2.HDX4MediaConverterProcessorManager();
-                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob IHDX4MediaConverterProcessori;
-                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out IHDX4MediaConverterProcessori);
+                    HDX4MediaConverter2.IHDX4MediaConverterProcessorJob processor;
+                    mpmgr.CreateProcessor(HDX4MediaConverter2.EBEProcessingStreamType.EPROCTYPE_VIDEO_STREAM, out processor);
 
                     // setting the enhancer parameters
                     HDX4MediaConverter2.IHDX4MediaConverterFilter filter;
                     mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_ENHANCER, out filter);
 
-                    String fld, fld2;
-                    HDX4MediaConverter2.EBEProcessingFilterType tp;
-                    filter.GetDescription(out fld, out fld2, out tp);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones;
-                    filter.GetSettingsZones(out var_zones);
-                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone;
-                    var_zones.AddZone(0, 0, out var_zone);
-                    HDX4MediaConverter2.EBEProcessingFilterType tp2;
-                    var_zone.GetID(out tp2);
-                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings my_var_zone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)var_zone;
-                    my_var_zone.SetAutoColorBalance(bAutoColor);
-                    my_var_zone.SetEnhancementStrength((uint)iEnhanceLevel);
+                    String displayName, description;
+                    HDX4MediaConverter2.EBEProcessingFilterType filterType;
+                    filter.GetDescription(out displayName, out description, out filterType);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones;
+                    filter.GetSettingsZones(out zones);
+                    HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone;
+                    zones.AddZone(0, 0, out zone);
+                    HDX4MediaConverter2.EBEProcessingFilterType zoneID;
+                    zone.GetID(out zoneID);
+                    HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings enhancerSettings = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)zone;
+                    enhancerSettings.SetAutoColorBalance(bAutoColor);
+                    enhancerSettings.SetEnhancementStrength((uint)iEnhanceLevel);
 
-                    IHDX4MediaConverterProcessori.AddFilter(filter);
+                    processor.AddFilter(filter);
 
                     // setting the rotation parameters
                     if (iAngle != 0)
@@ -495,33 +495,33 @@ namespace Ralbevel.Util
                         HDX4MediaConverter2.IHDX4MediaConverterFilter filter1;
                         mpmgr.CreateFilter(HDX4MediaConverter2.EBEProcessingFilterType.EBE_FILTERID_VIDEOROTATOR, out filter1);
 
-                        String fld3, fld4;
-                        HDX4MediaConverter2.EBEProcessingFilterType tp3;
-                        filter1.GetDescription(out fld3, out fld4, out tp3);
-                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones var_zones1;
-                        filter1.GetSettingsZones(out var_zones1);
-                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings var_zone1;
-                        var_zones1.AddZone(0, 0, out var_zone1);
-                        HDX4MediaConverter2.EBEProcessingFilterType tp4;
-                        var_zone1.GetID(out tp4);
-                        HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings my_var_zone1 = (HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings)var_zone1;
+                        String displayName1, description1;
+                        HDX4MediaConverter2.EBEProcessingFilterType filterType1;
+                        filter1.GetDescription(out displayName1, out description1, out filterType1);
+                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettingsZones zones1;
+                        filter1.GetSettingsZones(out zones1);
+                        HDX4MediaConverter2.IHDX4MediaConverterFiltersSettings zone1;
+                        zones1.AddZone(0, 0, out zone1);
+                        HDX4MediaConverter2.EBEProcessingFilterType zoneID1;
+                        zone1.GetID(out zoneID1);
+                        HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings rotatorSettings = (HDX4MediaConverter2.IHDX4MCFVideoRotarorSettings)zone1;
                         if ((iAngle == 90) || (iAngle == -270))
                         {
-                            my_var_zone1.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate90, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
+                            rotatorSettings.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate90, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
                         }
                         if ((iAngle == -90) || (iAngle == 270))
                         {
-                            my_var_zone1.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate270, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
+                            rotatorSettings.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate270, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
                         }
                         if ((iAngle == -180) || (iAngle == 180))
                         {
-                            my_var_zone1.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate180, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
+                            rotatorSettings.SetRotationMode(HDX4MediaConverter2.EBEPFRotationMode.EPFRM_Rotate180, HDX4MediaConverter2.EBEPFRotationPlacingMode.EPFRRM_Zoom);
                         }
 
-                        IHDX4MediaConverterProcessori.AddFilter(filter1);
+                        processor.AddFilter(filter1);
                     }
 
-                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, IHDX4MediaConverterProcessori);
+                    job.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_INDEX, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, processor);
 
                     // add audio stream
                     if (langIndex >= 0) job.AddAudioStream((uint)langIndex, HDX4MediaConverter2.EBEStreamIDType.EBE_STRM_IDTYPE_ID, HDX4MediaConverter2.EBEStreamEditingMode.EBE_STREAM_MODE_BASIC, null);
@@ -787,7 +787,7 @@ namespace Ralbevel.Util
 
         #region event handling
 
-        #region delegates
+        #region events
         public event MediaConverterStartEventHandler OnMediaConverterStart;
         public event MediaConverterStopEventHandler OnMediaConverterStop;
         public event MediaConverterProgressEventHandler OnMediaConverterProgress;

@@ -323,8 +323,8 @@ namespace HDX4MediaConverter
 
                 TheJob.SetProfile(profilestring);
                 TheJob.CreateFileJob(s1, inputfile, start, stop);
-                TheJob.AddVideoStream(0, 0);
-                TheJob.AddAudioStream(0, 0);
+                TheJob.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
+                TheJob.AddAudioStream(0, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
                 try
                 {
@@ -385,11 +385,11 @@ namespace HDX4MediaConverter
                     EBEProcessingFilterType fid;
                     TheSettings.GetID(out fid);
 
-                    IHDX4MCFVideoEnhancerSettings TheSettings2 =
+                    IHDX4MCFVideoEnhancerSettings TheEnhancerSettings =
                         (IHDX4MCFVideoEnhancerSettings)TheSettings;
 
-                    TheSettings2.SetAutoColorBalance(false);
-                    TheSettings2.SetEnhancementStrength(0);
+                    TheEnhancerSettings.SetAutoColorBalance(false);
+                    TheEnhancerSettings.SetEnhancementStrength(0);
 
                     TheProcessor.AddFilter(TheFilter);
 
@@ -413,33 +413,33 @@ namespace HDX4MediaConverter
                     EBEProcessingFilterType fid4;
                     TheSettings4.GetID(out fid4);
 
-                    IHDX4MCFVideo3DSettings TheSettings5 =
+                    IHDX4MCFVideo3DSettings The3DSettings =
                         (IHDX4MCFVideo3DSettings)TheSettings4;
 
                     // The integer is cast to EBEPF3DMode as is, with no range check here.
-                    TheSettings5.Set3DMode((EBEPF3DMode)i3DMode);
+                    The3DSettings.Set3DMode((EBEPF3DMode)i3DMode);
 
-                    TheSettings5.SetFlip(b3DFlip);
-                    TheSettings5.SetBrightness(i3DBrightness);
-                    TheSettings5.SetDepthEffect(i3DDepth);
-                    TheSettings5.SetFrameOffset(i3DFrames);
+                    The3DSettings.SetFlip(b3DFlip);
+                    The3DSettings.SetBrightness(i3DBrightness);
+                    The3DSettings.SetDepthEffect(i3DDepth);
+                    The3DSettings.SetFrameOffset(i3DFrames);
 
                     // 64 is the default feature count. Each of the three tests below can only
                     // lower it to 0, so their order does not matter, but this call must come
                     // before them. For example, i3DDepth 12 or i3DFrames 2 ends with 0.
-                    TheSettings5.SetFeatureCount(64);
+                    The3DSettings.SetFeatureCount(64);
 
                     if (b3DNoFlow == true)
-                        TheSettings5.SetFeatureCount(0);
+                        The3DSettings.SetFeatureCount(0);
 
 
                     // faster processing
                     if (i3DFrames > 1)
-                        TheSettings5.SetFeatureCount(0);
+                        The3DSettings.SetFeatureCount(0);
 
                     // additional parameters not visible in GUI
                     if ((i3DDepth < -10) || (i3DDepth > 10))
-                        TheSettings5.SetFeatureCount(0); // no motion detection
+                        The3DSettings.SetFeatureCount(0); // no motion detection
 
                     TheProcessor.AddFilter(TheFilter4);
 
@@ -501,12 +501,12 @@ namespace HDX4MediaConverter
 
 
 
-                    IHDX4MCFVideoEnhancerSettings TheSettings2 =
+                    IHDX4MCFVideoEnhancerSettings TheEnhancerSettings =
                         (IHDX4MCFVideoEnhancerSettings)TheSettings;
 
 
-                    TheSettings2.SetAutoColorBalance(bAutoColor);
-                    TheSettings2.SetEnhancementStrength((uint)iEnhanceLevel);
+                    TheEnhancerSettings.SetAutoColorBalance(bAutoColor);
+                    TheEnhancerSettings.SetEnhancementStrength((uint)iEnhanceLevel);
 
 
                     // On stabilisation pass 1 the enhancer stays in the chain but is neutral: auto
@@ -514,13 +514,13 @@ namespace HDX4MediaConverter
                     // settings.
                     if (bEnhance == true && iStabPass != 1)
                     {
-                        TheSettings2.SetAutoColorBalance(bAutoColor);
-                        TheSettings2.SetEnhancementStrength((uint)iEnhanceLevel);
+                        TheEnhancerSettings.SetAutoColorBalance(bAutoColor);
+                        TheEnhancerSettings.SetEnhancementStrength((uint)iEnhanceLevel);
                     }
                     else
                     {
-                        TheSettings2.SetAutoColorBalance(false);
-                        TheSettings2.SetEnhancementStrength(0);
+                        TheEnhancerSettings.SetAutoColorBalance(false);
+                        TheEnhancerSettings.SetEnhancementStrength(0);
                     }
 
                     TheProcessor.AddFilter(TheFilter);
@@ -545,23 +545,23 @@ namespace HDX4MediaConverter
                         EBEProcessingFilterType fidS;
                         TheSettingsS.GetID(out fidS);
 
-                        IHDX4MCFVideoStabilisationSettings TheSettings4 =
+                        IHDX4MCFVideoStabilisationSettings TheStabilisationSettings =
                             (IHDX4MCFVideoStabilisationSettings)TheSettingsS;
 
                         // Only 1 and 2 set the second-pass flag. Any other iStabPass leaves the
                         // filter's own setting untouched.
                         if (iStabPass == 1)
-                            TheSettings4.SetSecondPass(false);
+                            TheStabilisationSettings.SetSecondPass(false);
 
                         if (iStabPass == 2)
-                            TheSettings4.SetSecondPass(true);
+                            TheStabilisationSettings.SetSecondPass(true);
 
-                        TheSettings4.SetStabMode(EBEPFStabilisationMode.ebepfsmSmoothRough);
+                        TheStabilisationSettings.SetStabMode(EBEPFStabilisationMode.ebepfsmSmoothRough);
 
-                        TheSettings4.SetLopassStrength(((EBEPFStabilisationStrength)((uint)iStabilizeLevel-1)));
-                        TheSettings4.SetFeatureCount(128);
-                        TheSettings4.SetDrawMotion(false);
-                        TheSettings4.SetResize(true);
+                        TheStabilisationSettings.SetLopassStrength((EBEPFStabilisationStrength)(iStabilizeLevel - 1));
+                        TheStabilisationSettings.SetFeatureCount(128);
+                        TheStabilisationSettings.SetDrawMotion(false);
+                        TheStabilisationSettings.SetResize(true);
                         // Logs File set path
                         string strStabDir;
                         // The temp path is built from the roaming application-data folder, then a
@@ -597,7 +597,7 @@ namespace HDX4MediaConverter
 
                         }
 
-                        TheSettings4.SetTempPath(strStabDir);
+                        TheStabilisationSettings.SetTempPath(strStabDir);
 
                         TheProcessor.AddFilter(TheFilterS);
 
@@ -624,17 +624,17 @@ namespace HDX4MediaConverter
                         EBEProcessingFilterType fid2;
                         TheSettingsR.GetID(out fid2);
 
-                        IHDX4MCFVideoRotarorSettings TheSettings3 =
+                        IHDX4MCFVideoRotarorSettings TheRotatorSettings =
                             (IHDX4MCFVideoRotarorSettings)TheSettingsR;
 
                         if (iAngle == 90 || iAngle == -270)
-                            TheSettings3.SetRotationMode(EBEPFRotationMode.ebepfrmCCR, EBEPFRotationPlacingMode.ebepfrpmNone);
+                            TheRotatorSettings.SetRotationMode(EBEPFRotationMode.ebepfrmCCR, EBEPFRotationPlacingMode.ebepfrpmNone);
 
                         if (iAngle == -90 || iAngle == 270)
-                            TheSettings3.SetRotationMode(EBEPFRotationMode.ebepfrmCR, EBEPFRotationPlacingMode.ebepfrpmNone);
+                            TheRotatorSettings.SetRotationMode(EBEPFRotationMode.ebepfrmCR, EBEPFRotationPlacingMode.ebepfrpmNone);
 
                         if (iAngle == -180 || iAngle == 180)
-                            TheSettings3.SetRotationMode(EBEPFRotationMode.ebepfrm180, EBEPFRotationPlacingMode.ebepfrpmNone);
+                            TheRotatorSettings.SetRotationMode(EBEPFRotationMode.ebepfrm180, EBEPFRotationPlacingMode.ebepfrpmNone);
 
                         TheProcessor.AddFilter(TheFilter2);
                     }
@@ -705,15 +705,15 @@ namespace HDX4MediaConverter
 
                 TheJob.SetProfile(profilestring);
                 TheJob.CreateDVDJob(s1, inputpath, title, dstart, dstop);
-                TheJob.AddVideoStream(0, 0);
+                TheJob.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
                 // A negative index means no audio stream is added. The same rule applies to
                 // subpicIndex.
                 if (langIndex >= 0)
-                    TheJob.AddAudioStream(langIndex, 0);
+                    TheJob.AddAudioStream(langIndex, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
                 if (subpicIndex >= 0)
-                    TheJob.AddSubpictureStream(subpicIndex, 0);
+                    TheJob.AddSubpictureStream(subpicIndex, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
 
                 try
@@ -768,11 +768,11 @@ namespace HDX4MediaConverter
                     EBEProcessingFilterType fid;
                     TheSettings.GetID(out fid);
 
-                    IHDX4MCFVideoEnhancerSettings TheSettings2 =
+                    IHDX4MCFVideoEnhancerSettings TheEnhancerSettings =
                         (IHDX4MCFVideoEnhancerSettings)TheSettings;
 
-                    TheSettings2.SetAutoColorBalance(false);
-                    TheSettings2.SetEnhancementStrength(0);
+                    TheEnhancerSettings.SetAutoColorBalance(false);
+                    TheEnhancerSettings.SetEnhancementStrength(0);
 
                     TheProcessor.AddFilter(TheFilter);
 
@@ -796,29 +796,29 @@ namespace HDX4MediaConverter
                     EBEProcessingFilterType fid4;
                     TheSettings4.GetID(out fid4);
 
-                    IHDX4MCFVideo3DSettings TheSettings5 =
+                    IHDX4MCFVideo3DSettings The3DSettings =
                         (IHDX4MCFVideo3DSettings)TheSettings4;
 
-                    TheSettings5.Set3DMode((EBEPF3DMode)i3DMode);
+                    The3DSettings.Set3DMode((EBEPF3DMode)i3DMode);
 
-                    TheSettings5.SetFlip(b3DFlip);
-                    TheSettings5.SetBrightness(i3DBrightness);
-                    TheSettings5.SetDepthEffect(i3DDepth);
-                    TheSettings5.SetFrameOffset(i3DFrames);
+                    The3DSettings.SetFlip(b3DFlip);
+                    The3DSettings.SetBrightness(i3DBrightness);
+                    The3DSettings.SetDepthEffect(i3DDepth);
+                    The3DSettings.SetFrameOffset(i3DFrames);
 
-                    TheSettings5.SetFeatureCount(64);
+                    The3DSettings.SetFeatureCount(64);
 
                     if (b3DNoFlow == true)
-                        TheSettings5.SetFeatureCount(0);
+                        The3DSettings.SetFeatureCount(0);
 
 
                     // faster processing
                     if (i3DFrames > 1)
-                        TheSettings5.SetFeatureCount(0);
+                        The3DSettings.SetFeatureCount(0);
 
                     // additional parameters not visible in GUI
                     if ((i3DDepth < -10) || (i3DDepth > 10))
-                        TheSettings5.SetFeatureCount(0); // no motion detection
+                        The3DSettings.SetFeatureCount(0); // no motion detection
 
                     TheProcessor.AddFilter(TheFilter4);
 
@@ -888,21 +888,21 @@ namespace HDX4MediaConverter
 
 
 
-                    IHDX4MCFVideoEnhancerSettings TheSettings2 =
+                    IHDX4MCFVideoEnhancerSettings TheEnhancerSettings =
                         (IHDX4MCFVideoEnhancerSettings)TheSettings;
 
-                    TheSettings2.SetAutoColorBalance(bAutoColor);
-                    TheSettings2.SetEnhancementStrength((uint)iEnhanceLevel);
+                    TheEnhancerSettings.SetAutoColorBalance(bAutoColor);
+                    TheEnhancerSettings.SetEnhancementStrength((uint)iEnhanceLevel);
 
                     if (bEnhance == true && iStabPass != 1)
                     {
-                        TheSettings2.SetAutoColorBalance(bAutoColor);
-                        TheSettings2.SetEnhancementStrength((uint)iEnhanceLevel);
+                        TheEnhancerSettings.SetAutoColorBalance(bAutoColor);
+                        TheEnhancerSettings.SetEnhancementStrength((uint)iEnhanceLevel);
                     }
                     else
                     {
-                        TheSettings2.SetAutoColorBalance(false);
-                        TheSettings2.SetEnhancementStrength(0);
+                        TheEnhancerSettings.SetAutoColorBalance(false);
+                        TheEnhancerSettings.SetEnhancementStrength(0);
                     }
 
                     TheProcessor.AddFilter(TheFilter);
@@ -928,20 +928,20 @@ namespace HDX4MediaConverter
                         EBEProcessingFilterType fidS;
                         TheSettingsS.GetID(out fidS);
 
-                        IHDX4MCFVideoStabilisationSettings TheSettings4 =
+                        IHDX4MCFVideoStabilisationSettings TheStabilisationSettings =
                             (IHDX4MCFVideoStabilisationSettings)TheSettingsS;
 
                         if (iStabPass == 1)
-                            TheSettings4.SetSecondPass(false);
+                            TheStabilisationSettings.SetSecondPass(false);
 
                         if (iStabPass == 2)
-                            TheSettings4.SetSecondPass(true);
+                            TheStabilisationSettings.SetSecondPass(true);
 
-                        TheSettings4.SetStabMode(EBEPFStabilisationMode.ebepfsmSmoothRough);
-                        TheSettings4.SetLopassStrength(((EBEPFStabilisationStrength)((uint)iStabilizeLevel - 1)));
-                        TheSettings4.SetFeatureCount(128);
-                        TheSettings4.SetDrawMotion(false);
-                        TheSettings4.SetResize(true);
+                        TheStabilisationSettings.SetStabMode(EBEPFStabilisationMode.ebepfsmSmoothRough);
+                        TheStabilisationSettings.SetLopassStrength((EBEPFStabilisationStrength)(iStabilizeLevel - 1));
+                        TheStabilisationSettings.SetFeatureCount(128);
+                        TheStabilisationSettings.SetDrawMotion(false);
+                        TheStabilisationSettings.SetResize(true);
                         // Logs File set path
                         string strStabDir = Path.Combine(Ralbevel.ApplicationUtils.AppHelper.Instance.ApplicationDataPath, "Logs");
                         
@@ -960,7 +960,7 @@ namespace HDX4MediaConverter
 
                         }
 
-                        TheSettings4.SetTempPath(strStabDir);
+                        TheStabilisationSettings.SetTempPath(strStabDir);
 
                         TheProcessor.AddFilter(TheFilterS);
                     }
@@ -986,17 +986,17 @@ namespace HDX4MediaConverter
                         EBEProcessingFilterType fid2;
                         TheSettingsR.GetID(out fid2);
 
-                        IHDX4MCFVideoRotarorSettings TheSettings3 =
+                        IHDX4MCFVideoRotarorSettings TheRotatorSettings =
                             (IHDX4MCFVideoRotarorSettings)TheSettingsR;
 
                         if (iAngle == 90  || iAngle== -270)
-                            TheSettings3.SetRotationMode(EBEPFRotationMode.ebepfrmCCR, EBEPFRotationPlacingMode.ebepfrpmNone);
+                            TheRotatorSettings.SetRotationMode(EBEPFRotationMode.ebepfrmCCR, EBEPFRotationPlacingMode.ebepfrpmNone);
 
                         if (iAngle == -90 || iAngle== 270)
-                           TheSettings3.SetRotationMode(EBEPFRotationMode.ebepfrmCR, EBEPFRotationPlacingMode.ebepfrpmNone);
+                           TheRotatorSettings.SetRotationMode(EBEPFRotationMode.ebepfrmCR, EBEPFRotationPlacingMode.ebepfrpmNone);
 
                         if (iAngle == -180 || iAngle==180)
-                            TheSettings3.SetRotationMode(EBEPFRotationMode.ebepfrm180, EBEPFRotationPlacingMode.ebepfrpmNone);
+                            TheRotatorSettings.SetRotationMode(EBEPFRotationMode.ebepfrm180, EBEPFRotationPlacingMode.ebepfrpmNone);
 
                         TheProcessor.AddFilter(TheFilter2);
                     }
@@ -1112,7 +1112,7 @@ namespace HDX4MediaConverter
             }
 
             // Audio jobs add only an audio stream, so no video is written even for video sources.
-            TheJob.AddAudioStream(0, 0);
+            TheJob.AddAudioStream(0, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
             try
             {
@@ -1170,10 +1170,10 @@ namespace HDX4MediaConverter
             TheJob.CreateDVDJob(s1, inputpath, title, dstart, dstop);
 
             if (langIndex >= 0)
-                TheJob.AddAudioStream(langIndex, 0);
+                TheJob.AddAudioStream(langIndex, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
             if (subpicIndex >= 0)
-                TheJob.AddSubpictureStream(subpicIndex, 0);
+                TheJob.AddSubpictureStream(subpicIndex, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
 
             try
@@ -1219,7 +1219,7 @@ namespace HDX4MediaConverter
             {
                 oHDX4MediaConverter.EncStop();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                
             }

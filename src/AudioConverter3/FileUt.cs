@@ -107,7 +107,7 @@ namespace AudioConverter3
 
             Dispatcher disp = Dispatcher.CurrentDispatcher;
 
-            var fi = new FileInfo(files[0] as string);
+            var fi = new FileInfo(files[0]);
             // The folder comes from the first file; an entry from another folder is looked up in
             // its own folder's listing.
             var t = new Thread(() => LoadAudioFileInformations(disp, files, fi.Directory.FullName));
@@ -248,7 +248,7 @@ namespace AudioConverter3
                         {
                             if (orgFiles[i] == file)
                             {
-                                realNumber = (int)i;
+                                realNumber = i;
                             }
                         }
 
@@ -530,7 +530,7 @@ namespace AudioConverter3
                             fdChapter.Duration = dvditem.FileDuration;
                             // Integer division by 10,000,000 drops the remainder, so 125,000,000
                             // becomes 12.
-                            fdChapter.DVDChapterStartTime = dvditem.lStartTime / 10000000;
+                            fdChapter.DVDChapterStartTime = dvditem.lStartTime / TimeSpan.TicksPerSecond;
                             fdChapter.dDuration = dvditem.Duration;
                             // The chapter name extends the title name with the translated word for
                             // chapter and the one-based chapter number.
@@ -720,7 +720,7 @@ namespace AudioConverter3
                                 fdChapter.Duration = dvditem.FileDuration;
                                 // Same integer division as for CD chapters: 125,000,000 becomes
                                 // 12.
-                                fdChapter.DVDChapterStartTime = dvditem.lStartTime / 10000000;
+                                fdChapter.DVDChapterStartTime = dvditem.lStartTime / TimeSpan.TicksPerSecond;
                                 fdChapter.dDuration = dvditem.Duration;
                                 fdChapter.Title = fdTitle.Title + " - " + TranslationManager.Instance.Translate("IDS_DLG_T0_CHAPTER") + " " + vis;
                                 fdChapter.MetaTitle = fdChapter.Title;

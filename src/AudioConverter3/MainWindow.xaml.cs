@@ -65,8 +65,7 @@ namespace AudioConverter3
             // blur.
             if (blur)
             {
-                System.Windows.Media.Effects.BlurEffect be = new System.Windows.Media.Effects.BlurEffect();
-                this.Effect = be;
+                this.Effect = new System.Windows.Media.Effects.BlurEffect();
             }
             else
             {
@@ -161,11 +160,10 @@ namespace AudioConverter3
                 {
 
                     //top or height has been changed
-                    Rect rect = new System.Windows.Rect(Properties.Settings.Default.Location.X,
+                    Properties.Settings.Default.Location = new System.Windows.Rect(Properties.Settings.Default.Location.X,
                                                 top,
                                                 Properties.Settings.Default.Location.Width,
                                                 height);
-                    Properties.Settings.Default.Location = rect;
                 }
 
                 Properties.Settings.Default.WindowState = WindowState;

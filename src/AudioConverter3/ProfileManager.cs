@@ -73,7 +73,7 @@ namespace AudioConverter3
             {
                 Profile profile = GetProfileWithName(defaultValue);
                 if (profile != null) {
-                    CurrentProfile = GetProfileWithName(defaultValue);
+                    CurrentProfile = profile;
                 } else if (Profiles.Count > 0) {
                     CurrentProfile = Profiles[0];
                 }

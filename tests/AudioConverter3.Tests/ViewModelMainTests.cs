@@ -52,10 +52,9 @@ namespace AudioConverter3.Tests
             Version current = typeof(ViewModelMain).Assembly.GetName().Version;
             Version higher = new Version(current.Major, current.Minor, current.Build, current.Revision + 1);
 
-            int port;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
             using (HttpListener listener = new HttpListener())

@@ -287,18 +287,18 @@ namespace HDX4MediaConverter
         {
             // The name gets a suffix until neither a file nor a job queued before has it:
             // "clip.mp4", then "clip 1.mp4", then "clip 2.mp4".
-            string s1 = Path.Combine(outputpath, filename + "." + fileextension);
-            FileInfo fi1 = new FileInfo(s1);
+            string strOutputFile = Path.Combine(outputpath, filename + "." + fileextension);
+            FileInfo fiOutputFile = new FileInfo(strOutputFile);
 
             int iNumber = 0;
-            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
+            while (fiOutputFile.Exists == true || oQueuedTargets.Contains(strOutputFile))
             {
                 iNumber++;
-                s1 = Path.Combine(outputpath, filename + " " + iNumber.ToString() + "." + fileextension);
-                fi1 = new FileInfo(s1);
+                strOutputFile = Path.Combine(outputpath, filename + " " + iNumber.ToString() + "." + fileextension);
+                fiOutputFile = new FileInfo(strOutputFile);
 
             }
-            oQueuedTargets.Add(s1);
+            oQueuedTargets.Add(strOutputFile);
 
             double start = 0;
             double stop = -1;
@@ -322,7 +322,7 @@ namespace HDX4MediaConverter
                 TheJob = new CHDX4MediaConverterJobImpl();
 
                 TheJob.SetProfile(profilestring);
-                TheJob.CreateFileJob(s1, inputfile, start, stop);
+                TheJob.CreateFileJob(strOutputFile, inputfile, start, stop);
                 TheJob.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
                 TheJob.AddAudioStream(0, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
@@ -353,7 +353,7 @@ namespace HDX4MediaConverter
 
                     TheJobV3.LoadProfile(profilestring);
 
-                    TheJobV3.SetTargetFileName(s1);
+                    TheJobV3.SetTargetFileName(strOutputFile);
 
                     TheJobV3.SelectPart(start, stop);
 
@@ -467,7 +467,7 @@ namespace HDX4MediaConverter
 
                     TheJobV3.LoadProfile(profilestring);
 
-                    TheJobV3.SetTargetFileName(s1);
+                    TheJobV3.SetTargetFileName(strOutputFile);
 
                     TheJobV3.SelectPart(start, stop);
 
@@ -672,18 +672,18 @@ namespace HDX4MediaConverter
             , bool b2Dto3D, int i3DMode, bool b3DFlip, int i3DBrightness, int i3DDepth, int i3DFrames, bool b3DNoFlow)
         {
             // Same free-name search as for video files.
-            string s1 = Path.Combine(outputpath, filename + "." + fileextension);
-            FileInfo fi1 = new FileInfo(s1);
+            string strOutputFile = Path.Combine(outputpath, filename + "." + fileextension);
+            FileInfo fiOutputFile = new FileInfo(strOutputFile);
 
             int iNumber = 0;
-            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
+            while (fiOutputFile.Exists == true || oQueuedTargets.Contains(strOutputFile))
             {
                 iNumber++;
-                s1 = Path.Combine(outputpath, filename + " " + iNumber.ToString() + "." + fileextension);
-                fi1 = new FileInfo(s1);
+                strOutputFile = Path.Combine(outputpath, filename + " " + iNumber.ToString() + "." + fileextension);
+                fiOutputFile = new FileInfo(strOutputFile);
 
             }
-            oQueuedTargets.Add(s1);
+            oQueuedTargets.Add(strOutputFile);
 
 
             double dstart = start;
@@ -704,7 +704,7 @@ namespace HDX4MediaConverter
                 TheJob = new CHDX4MediaConverterJobImpl();
 
                 TheJob.SetProfile(profilestring);
-                TheJob.CreateDVDJob(s1, inputpath, title, dstart, dstop);
+                TheJob.CreateDVDJob(strOutputFile, inputpath, title, dstart, dstop);
                 TheJob.AddVideoStream(0, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
 
                 // A negative index means no audio stream is added. The same rule applies to
@@ -736,7 +736,7 @@ namespace HDX4MediaConverter
                     TheJobV3 = new CHDX4MediaConverterJob2Impl();
                     TheJobV3.CreateDVDJob(inputpath, title);
                     TheJobV3.LoadProfile(profilestring);
-                    TheJobV3.SetTargetFileName(s1);
+                    TheJobV3.SetTargetFileName(strOutputFile);
 
                     TheJobV3.SelectPart(dstart, dstop);
 
@@ -854,7 +854,7 @@ namespace HDX4MediaConverter
                     TheJobV3 = new CHDX4MediaConverterJob2Impl();
                     TheJobV3.CreateDVDJob(inputpath, title);
                     TheJobV3.LoadProfile(profilestring);
-                    TheJobV3.SetTargetFileName(s1);
+                    TheJobV3.SetTargetFileName(strOutputFile);
 
                     TheJobV3.SelectPart(dstart, dstop);
 
@@ -1039,17 +1039,17 @@ namespace HDX4MediaConverter
         public void AddAudioFile(string inputfile, string filename, string outputpath, string fileextension, string profilestring, string metatitle, string metaartist, string metaalbum, string metacomment, double cutstart, double cutstop)
         {
             // Same free-name search as for video files.
-            string s1 = System.IO.Path.Combine(outputpath, filename + "." + fileextension);
-            FileInfo fi1 = new FileInfo(s1);
+            string strOutputFile = System.IO.Path.Combine(outputpath, filename + "." + fileextension);
+            FileInfo fiOutputFile = new FileInfo(strOutputFile);
 
             int iNumber = 0;
-            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
+            while (fiOutputFile.Exists == true || oQueuedTargets.Contains(strOutputFile))
             {
                 iNumber++;
-                s1 = Path.Combine(outputpath, filename + " " + iNumber + "." + fileextension);
-                fi1 = new FileInfo(s1);
+                strOutputFile = Path.Combine(outputpath, filename + " " + iNumber + "." + fileextension);
+                fiOutputFile = new FileInfo(strOutputFile);
             }
-            oQueuedTargets.Add(s1);
+            oQueuedTargets.Add(strOutputFile);
 
             double start = 0;
             double stop = -1;
@@ -1065,10 +1065,10 @@ namespace HDX4MediaConverter
 
             TheJob.SetProfile(profilestring);
 
-            FileInfo fi2 = new FileInfo(inputfile);
+            FileInfo fiInputFile = new FileInfo(inputfile);
 
             // see HDX4MediaConverter2.chm -> CreateAudioCDJob
-            string extension = fi2.Extension;
+            string extension = fiInputFile.Extension;
             // Contains is a case-sensitive substring test, so ".cda" matches and ".CDA" does not.
             // The same holds for the "m4r" tests on fileextension.
             if (extension.Contains("cda"))
@@ -1090,11 +1090,11 @@ namespace HDX4MediaConverter
                 {
                     // CreateAudioCDJob takes a zero-based track, so track 5 becomes 4. For m4r
                     // targets any cut is ignored and the job always covers 0 to 30 seconds.
-                    TheJob.CreateAudioCDJob(s1, inputfile, TrackNumber - 1, 0, 30);   // max 30 sec
+                    TheJob.CreateAudioCDJob(strOutputFile, inputfile, TrackNumber - 1, 0, 30);   // max 30 sec
                 }
                 else
                 {
-                    TheJob.CreateAudioCDJob(s1, inputfile, TrackNumber - 1, start, stop);
+                    TheJob.CreateAudioCDJob(strOutputFile, inputfile, TrackNumber - 1, start, stop);
                 }
             }
             else
@@ -1103,11 +1103,11 @@ namespace HDX4MediaConverter
                 {
                     // Same rule as for CD tracks: an m4r target from a file is always 0 to 30
                     // seconds of the source, whatever cutstart and cutstop say.
-                    TheJob.CreateFileJob(s1, inputfile,0,30); // max 30 sec
+                    TheJob.CreateFileJob(strOutputFile, inputfile,0,30); // max 30 sec
                 }
                 else
                 {
-                    TheJob.CreateFileJob(s1, inputfile, start, stop);
+                    TheJob.CreateFileJob(strOutputFile, inputfile, start, stop);
                 }           
             }
 
@@ -1131,17 +1131,17 @@ namespace HDX4MediaConverter
             string filename, string fileextension, string profilestring, double cutstart, double cutstop)
         {
             // Same free-name search as for video files.
-            string s1 = Path.Combine(outputpath, filename + "." + fileextension);
-            FileInfo fi1 = new FileInfo(s1);
+            string strOutputFile = Path.Combine(outputpath, filename + "." + fileextension);
+            FileInfo fiOutputFile = new FileInfo(strOutputFile);
 
             int iNumber = 0;
-            while (fi1.Exists == true || oQueuedTargets.Contains(s1))
+            while (fiOutputFile.Exists == true || oQueuedTargets.Contains(strOutputFile))
             {
                 iNumber++;
-                s1 = Path.Combine(outputpath, filename + " " + iNumber + "." + fileextension);
-                fi1 = new FileInfo(s1);
+                strOutputFile = Path.Combine(outputpath, filename + " " + iNumber + "." + fileextension);
+                fiOutputFile = new FileInfo(strOutputFile);
             }
-            oQueuedTargets.Add(s1);
+            oQueuedTargets.Add(strOutputFile);
 
 
             CHDX4MediaConverterJobImpl TheJob = new CHDX4MediaConverterJobImpl();
@@ -1167,7 +1167,7 @@ namespace HDX4MediaConverter
                     dstop = dstart + 30;
             }
 
-            TheJob.CreateDVDJob(s1, inputpath, title, dstart, dstop);
+            TheJob.CreateDVDJob(strOutputFile, inputpath, title, dstart, dstop);
 
             if (langIndex >= 0)
                 TheJob.AddAudioStream(langIndex, HDX4MediaConverter2.EBEStreamIDType.ebesidtStreamIndex);
